@@ -1,0 +1,9 @@
+namespace Mapping.Abstractions.PluginModel
+{
+    /// <summary>
+    /// 导出选项
+    /// </summary>
+    public class ExportOptions
+    {
+    }
+}
