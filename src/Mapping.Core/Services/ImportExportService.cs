@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,10 +17,10 @@ namespace Mapping.Core.Services
         private readonly IPluginService _pluginService;
         private readonly ILogger<ImportExportService> _logger;
 
-        public ImportExportService(IPluginService pluginService)
+        public ImportExportService(IPluginService pluginService, ILogger<ImportExportService> logger = null)
         {
             _pluginService = pluginService;
-            _logger = new LoggerFactory().CreateLogger<ImportExportService>();
+            _logger = logger ?? NullLogger<ImportExportService>.Instance;
         }
 
         /// <summary>

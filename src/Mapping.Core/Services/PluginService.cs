@@ -25,8 +25,10 @@ namespace Mapping.Core.Services
         private readonly ILogger<PluginService> _logger;
         private readonly string _pluginsDirectory;
 
-        public PluginService()
+        public PluginService(ILogger<PluginService> logger = null)
         {
+            _logger = logger;
+
             // Plugins live in a "Plugins" folder under the application base directory. The folder
             // is created before scanning, so the constructor touches the file system.
             _pluginsDirectory = System.IO.Path.Combine(
