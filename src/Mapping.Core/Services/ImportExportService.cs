@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +19,7 @@ namespace Mapping.Core.Services
         public ImportExportService(IPluginService pluginService, ILogger<ImportExportService> logger = null)
         {
             _pluginService = pluginService;
-            _logger = logger ?? NullLogger<ImportExportService>.Instance;
+            _logger = logger;
         }
 
         /// <summary>
