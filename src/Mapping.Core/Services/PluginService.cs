@@ -31,7 +31,7 @@ namespace Mapping.Core.Services
 
             // Plugins live in a "Plugins" folder under the application base directory. The folder
             // is created before scanning, so the constructor touches the file system.
-            _pluginsDirectory = System.IO.Path.Combine(
+            _pluginsDirectory = Path.Combine(
                 AppDomain.CurrentDomain.BaseDirectory, "Plugins");
 
             // 确保插件目录存在
